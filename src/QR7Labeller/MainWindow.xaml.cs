@@ -197,6 +197,7 @@ namespace QR7Labeller
         private void CreateList()
         {
             FindVisualChildren(checkbox_list, CommonTab);
+            FindVisualChildren(radiobutton_list, CommonTab);
             List<TabItem> tabitem_list = new List<TabItem>();
             FindVisualChildren(tabitem_list, MainTab);
             tabitem_list.Remove(LogoTab);
