@@ -413,7 +413,7 @@ namespace QR7Labeller
       set
       {
         this.vat = value;
-        this.OnPropertyChanged("VAT");
+        this.OnPropertyChanged("Vat");
       }
     }
 

@@ -149,7 +149,7 @@ namespace QR7Labeller
                 CreateList();
                 SetLanguageDictionary();
                 GetData();
-                bkp_controls_list = controls_list;
+                bkp_controls_list = controls_list.ToList();
                 textbox_list.ForEach(item => bkp_textbox_list.Add(item));
             }));
         }
@@ -223,6 +223,9 @@ namespace QR7Labeller
             GiveData(bkp_controls_list, true);
             MainTab.SelectedIndex = 1;
             Logo.Source = null;
+            bitmapData = null;
+            imgArrayFormated = null;
+            lastFilename = null;
             Linea5_TB_Common.Text = "00,0";
             Ticket_Size1_RB.IsChecked = true;
             RegenTextboxList();
@@ -281,20 +284,21 @@ namespace QR7Labeller
                         Bitmap tmpData = GetBitmap(loadedData.Image);
                         imgArrayFormated = ToBytes(new System.Collections.BitArray(BitmapToBitsArray(tmpData))).ToArray();
                     }
-                }
 
-                GiveData(controls_loaded);
+                    GiveData(controls_loaded);
 
-                foreach(var item in controls_loaded)
-                {
-                    if(item.ControlData == "True")
+                    foreach(var item in controls_loaded)
                     {
-                        Buttons_check_tb(new string(item.ControlName.Where(char.IsDigit).ToArray()));
+                        if(item.ControlData == "True" && item.ControlType == "CheckBox")
+                        {
+                            Buttons_check_tb(new string(item.ControlName.Where(char.IsDigit).ToArray()));
+                        }
                     }
-                }
 
-                var test = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
-                Title = test[0] + " - " + test[1] + " - " + Path.GetFileName(open_file_dialog.FileName);
+                    lastFilename = null;
+                    var test = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
+                    Title = test[0] + " - " + test[1] + " - " + Path.GetFileName(open_file_dialog.FileName);
+                }
             }
             catch
             {
@@ -522,7 +526,7 @@ namespace QR7Labeller
         {
             try
             {
-                if (flagMSG)
+                if (flagMSG && UART.BytesToRead >= 7)
                 {
                     int readCount = UART.BytesToRead;
                     byte[] rx_buffer = new byte[readCount];
@@ -543,7 +547,7 @@ namespace QR7Labeller
             }
             catch
             {
-                MessageBox.Show(this,"ERROR","Error");
+                Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this,"ERROR","Error")));
             }
         }
 
@@ -687,12 +691,12 @@ namespace QR7Labeller
 
             if (messageBox.ShowDialog() == true)
             {
-                DateTime selectedDate = Convert.ToDateTime(messageBox.TB_Date.Text);
-                DateTime selectedTime = Convert.ToDateTime(messageBox.TB_Time.Text);
-
                 Status_Send_Buttons(false);
                 try
                 {
+                    DateTime selectedDate = Convert.ToDateTime(messageBox.TB_Date.Text);
+                    DateTime selectedTime = Convert.ToDateTime(messageBox.TB_Time.Text);
+
                     flagERROR = false;
                     byte[] tx_buffer = new byte[BUFFER_SIZE];
                     double pbValue;
@@ -1897,8 +1901,6 @@ namespace QR7Labeller
                 {
                     Bitmap tmpData = new Bitmap(open_file_dialog.FileName);
 
-                    bitmapData = new BitmapImage(new System.Uri(open_file_dialog.FileName));
-
                     int maxWidth = 0;
 
                     if (width_IMG == WIDTH_NIGHTCLUB_IMG)
@@ -1913,6 +1915,7 @@ namespace QR7Labeller
 
                     if ((tmpData.Width <= maxWidth) && (tmpData.Height <= height_IMG))
                     {
+                        bitmapData = new BitmapImage(new System.Uri(open_file_dialog.FileName));
                         Logo.Source = new BitmapImage(new System.Uri(open_file_dialog.FileName));
                         imgArrayFormated = ToBytes(new System.Collections.BitArray(BitmapToBitsArray(tmpData))).ToArray();
                     }
@@ -1942,11 +1945,11 @@ namespace QR7Labeller
 
                         if (pixel.ToArgb() == System.Drawing.Color.Black.ToArgb())
                         {
-                            bits[y + (x * (bitmapImg.Height))] = true;
+                            bits[y + (x * height_IMG)] = true;
                         }
                         else if (pixel.ToArgb() == System.Drawing.Color.White.ToArgb())
                         {
-                            bits[y + (x * (bitmapImg.Height))] = false;
+                            bits[y + (x * height_IMG)] = false;
                         }
                     }
                 }
@@ -1961,11 +1964,11 @@ namespace QR7Labeller
 
                         if (pixel.ToArgb() == System.Drawing.Color.Black.ToArgb())
                         {
-                            bits[x + (y * (bitmapImg.Width + 7))] = true;
+                            bits[x + (y * width_IMG)] = true;
                         }
                         else if (pixel.ToArgb() == System.Drawing.Color.White.ToArgb())
                         {
-                            bits[x + (y * (bitmapImg.Width + 7))] = false;
+                            bits[x + (y * width_IMG)] = false;
                         }
                     }
                 }
