@@ -2182,7 +2182,7 @@ namespace QR7Labeller
                 TextBox textbox = (TextBox)FindName(item.ControlName);
                 if(clean)
                 {
-                    textbox.Text = Properties.Settings.Default.SettingsKey;
+                    textbox.Text = string.Empty;
                 }
                 else if (item != null)
                 {
