@@ -101,7 +101,7 @@ namespace QR7Labeller
 
         public const int TIMEOUT = 5000;
 
-        public const int FREQUENCY = 115200;
+        public const int BAUD_RATE = 115200;
 
         public SerializedData serializedData = null;
         private SerialPort UART;
@@ -156,7 +156,7 @@ namespace QR7Labeller
 
         private void SelectedAPP()
         {
-            var test = BindingOperations.GetBinding(Linea5_TB_Common, TextBox.TextProperty);
+            var vatBinding = BindingOperations.GetBinding(Linea5_TB_Common, TextBox.TextProperty);
             VATValidationRule vatvalidation = new VATValidationRule();
 
             DataContext = new AppTypeClass()
@@ -165,7 +165,7 @@ namespace QR7Labeller
             };
 
             MainTab.SelectedItem = LogoTab;
-            test.ValidationRules.Add(vatvalidation);
+            vatBinding.ValidationRules.Add(vatvalidation);
             Linea5_TB_Common.Text = "00,0";
             height_IMG = HEIGHT_FAIR_IMG;
             width_IMG = WIDTH_FAIR_IMG;
@@ -215,8 +215,8 @@ namespace QR7Labeller
 
         private void New_Click(object sender, RoutedEventArgs e)
         {
-            var test = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
-            Title = test[0] + " - " + test[1] ;
+            var titleParts = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
+            Title = titleParts[0] + " - " + titleParts[1] ;
 
             textbox_list.Clear();
             bkp_textbox_list.ForEach(item => textbox_list.Add(item));
@@ -248,8 +248,8 @@ namespace QR7Labeller
                 SaveData(controls_list, lastFilename);
             }
 
-            var test = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
-            Title = test[0] + " - " + test[1] + " - " + Path.GetFileName(save_file_dialog.FileName);
+            var titleParts = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
+            Title = titleParts[0] + " - " + titleParts[1] + " - " + Path.GetFileName(save_file_dialog.FileName);
         }
 
         private void Save_As_Click(object sender, RoutedEventArgs e)
@@ -262,8 +262,8 @@ namespace QR7Labeller
                 lastFilename = save_file_dialog.FileName;
             }
 
-            var test = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
-            Title = test[0] + " - " + test[1] + " - " + Path.GetFileName(save_file_dialog.FileName);
+            var titleParts = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
+            Title = titleParts[0] + " - " + titleParts[1] + " - " + Path.GetFileName(save_file_dialog.FileName);
         }
 
         private void Load_Click(object sender, RoutedEventArgs e)
@@ -296,8 +296,8 @@ namespace QR7Labeller
                     }
 
                     lastFilename = null;
-                    var test = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
-                    Title = test[0] + " - " + test[1] + " - " + Path.GetFileName(open_file_dialog.FileName);
+                    var titleParts = Title.Split(new string[] { " - " }, StringSplitOptions.None).ToList();
+                    Title = titleParts[0] + " - " + titleParts[1] + " - " + Path.GetFileName(open_file_dialog.FileName);
                 }
             }
             catch
@@ -454,7 +454,7 @@ namespace QR7Labeller
             if (selectedMenu.IsChecked == true)
             {
                 comPort = selectedMenu.Header.ToString();
-                UART = new SerialPort(comPort, FREQUENCY, Parity.None, 8, StopBits.One);
+                UART = new SerialPort(comPort, BAUD_RATE, Parity.None, 8, StopBits.One);
             }
 
             try
@@ -755,16 +755,16 @@ namespace QR7Labeller
 
             if (selected_index >= 2 && selected_index <= 17)
             {
-                int coumputIndex = selected_index - 1;
+                int buttonNumber = selected_index - 1;
                 string selected_index_format;
 
-                if (coumputIndex == 1)
+                if (buttonNumber == 1)
                 {
-                    selected_index_format = "0" + coumputIndex;
+                    selected_index_format = "0" + buttonNumber;
                 }
                 else
                 {
-                    selected_index_format = coumputIndex.ToString();
+                    selected_index_format = buttonNumber.ToString();
                 }
 
                 Status_Send_Buttons(false);
