@@ -272,8 +272,7 @@ namespace QR7Labeller
             {
                 if (open_file_dialog.ShowDialog() == true)
                 {
-                    SerializedData loadedData = new SerializedData();
-                    loadedData = LoadData(open_file_dialog.FileName);
+                    SerializedData loadedData = LoadData(open_file_dialog.FileName);
                     controls_loaded = loadedData.SerializedControls;
 
                     textbox_list.Where(x => !x.Name.Contains("Linea")).ToList().ForEach(x => textbox_list.Remove(x));
@@ -625,7 +624,7 @@ namespace QR7Labeller
                 {
                     if (flagACK)
                     {
-                        Array.Copy((byte[])imgArrayFormated, index, tx_buffer, 5, tx_buffer[1] - 3);
+                        Array.Copy(imgArrayFormated, index, tx_buffer, 5, tx_buffer[1] - 3);
                         Array.Copy(CRCCalc(tx_buffer, 1, 1 + tx_buffer[1]).ToArray(), 0, tx_buffer, 5 + tx_buffer[1] - 3, 2);
                         UART.Write(tx_buffer, 0, 5 + tx_buffer[1]);
                         UART_PB.Value += pbValue;
@@ -699,8 +698,7 @@ namespace QR7Labeller
 
                     flagERROR = false;
                     byte[] tx_buffer = new byte[BUFFER_SIZE];
-                    double pbValue;
-                    pbValue = 100;
+                    double pbValue = 100;
                     if (flagACK)
                     {
                         Array.Clear(tx_buffer, 0, tx_buffer.Length);
@@ -751,21 +749,11 @@ namespace QR7Labeller
 
         private async void Test_Ticket_Click(object sender, RoutedEventArgs e)
         {
-            int selected_index = int.Parse(MainTab.SelectedIndex.ToString());
+            int selected_index = MainTab.SelectedIndex;
 
             if (selected_index >= 2 && selected_index <= 17)
             {
                 int buttonNumber = selected_index - 1;
-                string selected_index_format;
-
-                if (buttonNumber == 1)
-                {
-                    selected_index_format = "0" + buttonNumber;
-                }
-                else
-                {
-                    selected_index_format = buttonNumber.ToString();
-                }
 
                 Status_Send_Buttons(false);
                 try
@@ -781,7 +769,7 @@ namespace QR7Labeller
                         tx_buffer[1] = 0x3;
                         tx_buffer[2] = CMD_ACTION;
                         tx_buffer[3] = TEST_BUTTON;
-                        tx_buffer[4] = Convert.ToByte(int.Parse(selected_index_format));
+                        tx_buffer[4] = Convert.ToByte(buttonNumber);
                         Array.Copy(CRCCalc(tx_buffer, 1, 1 + tx_buffer[1]).ToArray(), 0, tx_buffer, 5, 2);
                         tx_buffer[7] = EOF;
                         UART.Write(tx_buffer, 0, 8);
@@ -2078,7 +2066,6 @@ namespace QR7Labeller
         {
 
             List<TextBox> tmp = new List<TextBox>();
-            tmp.Clear();
 
             foreach (CheckBox checkbox_item in checkbox_list)
             {
@@ -2264,7 +2251,7 @@ namespace QR7Labeller
             string text = System.IO.File.ReadAllText(filename);
             string modifiedString = EncryptDecrypt(text, keyTest);
 
-            SerializedData data = new SerializedData();
+            SerializedData data;
             using (TextReader reader = new StringReader(modifiedString))
             {
                 data = (SerializedData)serializer.Deserialize(reader);
