@@ -976,7 +976,7 @@ namespace QR7Labeller
 
                         if (testEnable)
                         {
-                            if(tx_buffer[3] == 0)
+                            if(tx_buffer[3] == CONFIG)
                             {
                                 tx_buffer[3] = CONFIG_TEST;
                             }
