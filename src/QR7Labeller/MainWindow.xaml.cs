@@ -444,7 +444,6 @@ namespace QR7Labeller
         private void Menu_Port_Click(object sender, RoutedEventArgs e)
         {
             MenuItem selectedMenu = (MenuItem)sender;
-            LedControl ledUART = new LedControl();
 
             Menu_Port.Items.Cast<MenuItem>().Where(menu => menu != selectedMenu).ToList().ForEach(item => item.IsEnabled = true);
             Menu_Port.Items.Cast<MenuItem>().Where(menu => menu != selectedMenu).ToList().ForEach(item => item.IsChecked = false);
