@@ -98,6 +98,7 @@ namespace QR7Labeller
         public bool flagMSG = false;
         public bool flagERROR = false;
         private CancellationTokenSource tokenSource = null;
+        private readonly object rxLock = new object();
 
         public const int TIMEOUT = 5000;
 
@@ -510,7 +511,9 @@ namespace QR7Labeller
             try
             {
                 flagMSG = true;
+                SerialPortDataReceived(UART, null); // an ACK that came before the wait began
                 await Task.Delay(timeout, tokenSource.Token);
+                flagMSG = false;
                 flagERROR = true;
             }
             catch
@@ -522,30 +525,33 @@ namespace QR7Labeller
 
         private void SerialPortDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            try
+            lock (rxLock)
             {
-                if (flagMSG && UART.BytesToRead >= 7)
+                try
                 {
-                    int readCount = UART.BytesToRead;
-                    byte[] rx_buffer = new byte[readCount];
-                    UART.Read(rx_buffer, 0, readCount);
-                    if (rx_buffer[0] == HEADER)
+                    if (flagMSG && UART.BytesToRead >= 7)
                     {
-                        int[] CRC_buffer = new int[2];
-                        Array.Copy(CRCCalc(rx_buffer, 1, readCount - 3).ToArray(), 0, CRC_buffer, 0, 2);
-                        if (rx_buffer[5] == CRC_buffer[0] && rx_buffer[6] == CRC_buffer[1] && rx_buffer[3] == 1)
+                        int readCount = UART.BytesToRead;
+                        byte[] rx_buffer = new byte[readCount];
+                        UART.Read(rx_buffer, 0, readCount);
+                        if (rx_buffer[0] == HEADER)
                         {
-                            tokenSource.Cancel();
-                            flagACK = true;
-                            flagMSG = false;
+                            int[] CRC_buffer = new int[2];
+                            Array.Copy(CRCCalc(rx_buffer, 1, readCount - 3).ToArray(), 0, CRC_buffer, 0, 2);
+                            if (rx_buffer[5] == CRC_buffer[0] && rx_buffer[6] == CRC_buffer[1] && rx_buffer[3] == 1)
+                            {
+                                tokenSource.Cancel();
+                                flagACK = true;
+                                flagMSG = false;
+                            }
                         }
                     }
-                }
                
-            }
-            catch
-            {
-                Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this,"ERROR","Error")));
+                }
+                catch
+                {
+                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this,"ERROR","Error")));
+                }
             }
         }
 
