@@ -2089,7 +2089,7 @@ namespace QR7Labeller
                     FindVisualChildren(tmp, tabItem);
                     foreach (TextBox txtbox_item in tmp)
                     {
-                        if (tmp.Contains(txtbox_item) && txtbox_item.IsEnabled == true)
+                        if (!textbox_list.Contains(txtbox_item) && txtbox_item.IsEnabled == true)
                         {
                             textbox_list.Add(txtbox_item);
                         }
