@@ -283,6 +283,7 @@ namespace QR7Labeller
                         Logo.Source = loadedData.Image;
                         Bitmap tmpData = GetBitmap(loadedData.Image);
                         imgArrayFormated = ToBytes(new System.Collections.BitArray(BitmapToBitsArray(tmpData))).ToArray();
+                        tmpData.Dispose();
                     }
 
                     GiveData(controls_loaded);
