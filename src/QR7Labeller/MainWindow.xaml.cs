@@ -499,6 +499,8 @@ namespace QR7Labeller
             Test_Ticket.IsEnabled = false;
             Default_Printer.IsEnabled = false;
             LedUART.IsChecked = false;
+            LedUART.Content = null;
+            Disconnect_COM.IsEnabled = false;
         }
 
         private void Update_COM_Click(object sender, RoutedEventArgs e)
@@ -815,6 +817,7 @@ namespace QR7Labeller
         private async void Default_Printer_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxYesNo messageBox = new MessageBoxYesNo();
+            messageBox.TB_Text.Content = this.FindResource("MessageBoxDefaultPrinter");
 
             if (messageBox.ShowDialog() == true)
             {
